@@ -36,7 +36,7 @@ namespace FaceTimeTraceWinService
                 log.Info("Start FaceTimeTraceWinService ...");
                 // ایجاد کوارتز و راه اندازی
                 log.Info("Start Quartz Service");
-                scheduler = StdSchedulerFactory.GetDefaultScheduler();
+                scheduler = StdSchedulerFactory.GetDefaultScheduler().Result;
                 scheduler.Start();
                 log.Info("Quartz Service is started successfully");
 

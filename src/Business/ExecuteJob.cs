@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
+using System.Threading.Tasks;
 using System.Configuration;
 using NLog;
 
@@ -13,6 +14,12 @@ namespace FaceTimeTraceWinService.Business
     class ExecuteJob : IJob
     {
         public static NLog.Logger log = NLog.LogManager.GetCurrentClassLogger();
+        Task IJob.Execute(IJobExecutionContext context)
+        {
+            Execute(context);
+            return Task.CompletedTask;
+        }
+
         public void Execute(IJobExecutionContext context)
         {
             try
