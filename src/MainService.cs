@@ -108,7 +108,7 @@ namespace FaceTimeTraceWinService
             {
                 // If OnStart failed before assigning the scheduler, this throws and the catch logs
                 // it.
-                scheduler.Shutdown();
+                scheduler.Shutdown().Wait();
                 log.Info("... FaceTimeTraceWinService is Stopped");
             }
             catch (Exception ex)
