@@ -17,6 +17,8 @@ namespace Stubs
         private const string SqlServerToken = "2008";
 
         private static readonly DbProviderServices sqlite = (DbProviderServices)((System.IServiceProvider)SQLiteProviderFactory.Instance).GetService(typeof(DbProviderServices));
+        // Made at the first command: EF is still loading its configuration when this class is.
+        private static readonly System.Lazy<DbProviderManifest> sqliteManifest = new System.Lazy<DbProviderManifest>(() => sqlite.GetProviderManifest(""));
 
         protected override string GetDbProviderManifestToken(DbConnection connection)
         {
@@ -30,7 +32,7 @@ namespace Stubs
 
         protected override DbCommandDefinition CreateDbCommandDefinition(DbProviderManifest providerManifest, DbCommandTree commandTree)
         {
-            return sqlite.CreateCommandDefinition(sqlite.GetProviderManifest(""), commandTree);
+            return sqlite.CreateCommandDefinition(sqliteManifest.Value, commandTree);
         }
     }
 

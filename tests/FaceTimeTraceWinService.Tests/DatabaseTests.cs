@@ -18,20 +18,22 @@ namespace FaceTimeTraceWinService.Tests
         private static readonly DateTime twoHoursAgo = DateTime.Now.AddHours(-2);
         private static readonly DateTime minute = new DateTime(twoHoursAgo.Year, twoHoursAgo.Month, twoHoursAgo.Day, twoHoursAgo.Hour, twoHoursAgo.Minute, 0);
 
+        private static readonly string dbFile = Path.Combine(baseDir, "FaceTimeTrace.db");
+        private static readonly string terminalsDir = Path.Combine(baseDir, "terminals");
+
         public DatabaseTests()
         {
-            var dbFile = Path.Combine(baseDir, "FaceTimeTrace.db");
             SQLiteConnection.ClearAllPools();
             File.Delete(dbFile);
-            if (Directory.Exists(Path.Combine(baseDir, "terminals")))
-                Directory.Delete(Path.Combine(baseDir, "terminals"), true);
-            Directory.CreateDirectory(Path.Combine(baseDir, "terminals"));
+            if (Directory.Exists(terminalsDir))
+                Directory.Delete(terminalsDir, true);
+            Directory.CreateDirectory(terminalsDir);
             Sql(File.ReadAllText(Path.Combine(baseDir, "schema.sql")));
         }
 
         private static void Sql(string sql, params object[] values)
         {
-            using (var connection = new SQLiteConnection("data source=" + Path.Combine(baseDir, "FaceTimeTrace.db")))
+            using (var connection = new SQLiteConnection("data source=" + dbFile))
             using (var command = new SQLiteCommand(sql, connection))
             {
                 connection.Open();
@@ -51,7 +53,7 @@ namespace FaceTimeTraceWinService.Tests
 
         private static void WriteTerminal(int port, string password, params string[] records)
         {
-            var file = Path.Combine(baseDir, "terminals", "127.0.0.1_" + port + ".txt");
+            var file = Path.Combine(terminalsDir, "127.0.0.1_" + port + ".txt");
             if (password != null)
                 File.WriteAllText(file, password + "\n");
             File.AppendAllLines(file, records);
