@@ -1,7 +1,8 @@
 // Stand-in for the SBXPC terminal SDK (a Windows-only DLL) and the face terminals it talks to.
 // A terminal is the text file terminals/<ip>_<port>.txt beside the exe: its first line is the
 // terminal's password, then one record a line, "enrollNo,yyyy-MM-dd HH:mm:ss,vmode". The count
-// of records already read is kept in terminals/<ip>_<port>.read.
+// of records already read is kept in terminals/<ip>_<port>.read. A line that is no record makes
+// the terminal's reads fail, and a terminal takes one session at a time.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -12,7 +13,7 @@ namespace SBXPCFCCOVDll
 {
     public static class SBXPCDLL1
     {
-        private const int ErrorInvalidParam = 4;
+        private const int ErrorReadData = 3;
         private const int ErrorNoMoreData = 6;
 
         private class Terminal
@@ -39,7 +40,11 @@ namespace SBXPCFCCOVDll
             if (!File.Exists(path + ".txt") || File.ReadLines(path + ".txt").FirstOrDefault()?.Trim() != password.ToString())
                 return false;
             lock (connected)
+            {
+                if (connected.Values.Any(terminal => terminal.Path == path))
+                    return false;
                 connected[machineNo] = new Terminal { Path = path };
+            }
             return true;
         }
 
@@ -105,6 +110,13 @@ namespace SBXPCFCCOVDll
                 return null;
             terminal.Records = File.ReadLines(terminal.Path + ".txt").Skip(1).Where(line => line.Trim().Length > 0).ToArray();
             terminal.Next = 0;
+            int seno, vmode;
+            DateTime time;
+            if (terminal.Records.Any(line => !Parse(line, out seno, out vmode, out time)))
+            {
+                terminal.LastError = ErrorReadData;
+                return null;
+            }
             return terminal;
         }
 
@@ -119,18 +131,21 @@ namespace SBXPCFCCOVDll
                 terminal.LastError = ErrorNoMoreData;
                 return false;
             }
-            var parts = terminal.Records[terminal.Next++].Split(',');
             DateTime time;
-            if (parts.Length != 3 || !int.TryParse(parts[0].Trim(), out seno) || !int.TryParse(parts[2].Trim(), out vmode)
-                || !DateTime.TryParseExact(parts[1].Trim(), "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out time))
-            {
-                terminal.LastError = ErrorInvalidParam;
-                return false;
-            }
+            Parse(terminal.Records[terminal.Next++], out seno, out vmode, out time);
             tmno = smno = machineNo;
             yr = time.Year; mon = time.Month; day = time.Day;
             hr = time.Hour; min = time.Minute; sec = time.Second;
             return true;
+        }
+
+        private static bool Parse(string line, out int seno, out int vmode, out DateTime time)
+        {
+            var parts = line.Split(',');
+            seno = vmode = 0;
+            time = default(DateTime);
+            return parts.Length == 3 && int.TryParse(parts[0].Trim(), out seno) && int.TryParse(parts[2].Trim(), out vmode)
+                && DateTime.TryParseExact(parts[1].Trim(), "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out time);
         }
     }
 }

@@ -164,12 +164,13 @@ namespace FaceTimeTraceWinService.Business
 
                 log.Info("start disabling of device, ip=" + devIp);
                 // Zero disables the terminal while its log is read. It is re-enabled with 1 after
-                // the buffer has been drained.
+                // the buffer has been drained, or when the read fails.
                 retVal = SBXPCDLL1.EnableDevice(devIndex, 0);
                 if (retVal == false)
                 {
                     SBXPCDLL1.GetLastError(devIndex, out errorCode);
                     log.Error("can not disable device with ip=" + devIp + ",Error=" + SBXPCFCCOVDll.Util.ErrorPrint(errorCode));
+                    SBXPCDLL1.Disconnect(devIndex);
                     return;
                 }
 
@@ -181,6 +182,8 @@ namespace FaceTimeTraceWinService.Business
                 {
                     SBXPCFCCOVDll.SBXPCDLL1.GetLastError(devIndex, out errorCode);
                     log.Error("Error in reading of not readed transpools from device with ip=" + devIp + ",Error=" + SBXPCFCCOVDll.Util.ErrorPrint(errorCode));
+                    SBXPCFCCOVDll.SBXPCDLL1.EnableDevice(devIndex, 1);
+                    SBXPCFCCOVDll.SBXPCDLL1.Disconnect(devIndex);
                     return;
                 }
 
@@ -349,6 +352,7 @@ namespace FaceTimeTraceWinService.Business
                 {
                     SBXPCDLL1.GetLastError(devIndex, out errorCode);
                     log.Error("can not disable device with ip=" + devIp + ",Error=" + SBXPCFCCOVDll.Util.ErrorPrint(errorCode));
+                    SBXPCDLL1.Disconnect(devIndex);
                     return;
                 }
 
@@ -361,6 +365,8 @@ namespace FaceTimeTraceWinService.Business
                 {
                     SBXPCFCCOVDll.SBXPCDLL1.GetLastError(devIndex, out errorCode);
                     log.Error("Error in reading of not readed transpools from device with ip=" + devIp + ",Error=" + SBXPCFCCOVDll.Util.ErrorPrint(errorCode));
+                    SBXPCFCCOVDll.SBXPCDLL1.EnableDevice(devIndex, 1);
+                    SBXPCFCCOVDll.SBXPCDLL1.Disconnect(devIndex);
                     return;
                 }
 

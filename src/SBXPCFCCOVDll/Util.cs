@@ -7,8 +7,8 @@ namespace SBXPCFCCOVDll
     {
         #region Error Print Method 
         /// <summary>
-        /// Maps device result codes 0 to 8 to Persian messages; any other code gets the default
-        /// message.
+        /// Maps device result codes 0 to 8 to Persian messages; any other code is reported as an
+        /// unknown error.
         /// </summary>
         public static string
         ErrorPrint(int aErrorCode)
@@ -38,7 +38,7 @@ namespace SBXPCFCCOVDll
                 case 8: // Time Synch, Other Device Connected
                     return "خطا در ارتباط هم زمان.دستگاه با سرور دیگری در ارتباط است";
                 default:
-                    return "خطایی رخ نداده است";
+                    return "خطای ناشناخته رخ داده است";
 
             }
         }

@@ -125,6 +125,22 @@ namespace FaceTimeTraceWinService.Tests
         }
 
         [Fact]
+        public void AFailedReadReleasesTheTerminalSoTheNextReadGetsItsRecords()
+        {
+            var gate = AddDevice(5001, "1234");
+            WriteTerminal(5001, "1234", Record(1001, minute, 30), "not a record");
+
+            new ExecuteJob().GetTranspoolFromDevice(gate);
+            new ExecuteJob().GetAllTranspoolFromDevice(gate);
+            Assert.Empty(TransPools());
+
+            WriteTerminal(5001, "1234", Record(1001, minute, 30));
+            new ExecuteJob().GetTranspoolFromDevice(gate);
+
+            Assert.Single(TransPools());
+        }
+
+        [Fact]
         public void AddDeviceLogForAMissingDeviceWritesNothing()
         {
             new ExecuteJob().AddDeviceLog(99);

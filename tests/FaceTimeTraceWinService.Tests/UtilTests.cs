@@ -11,7 +11,7 @@ namespace FaceTimeTraceWinService.Tests
         {
             Assert.Equal("خطای پایان اطلاعات ثبت وقایع", Util.ErrorPrint(6));
             Assert.Equal("خطا در ارتباط هم زمان.دستگاه با سرور دیگری در ارتباط است", Util.ErrorPrint(8));
-            Assert.Equal("خطایی رخ نداده است", Util.ErrorPrint(99));
+            Assert.Equal("خطای ناشناخته رخ داده است", Util.ErrorPrint(99));
         }
 
         [Fact]
