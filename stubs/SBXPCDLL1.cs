@@ -19,9 +19,16 @@ namespace SBXPCFCCOVDll
         private class Terminal
         {
             public string Path;
-            public string[] Records = new string[0];
+            public Record[] Records = new Record[0];
             public int Next;
             public int LastError;
+        }
+
+        private class Record
+        {
+            public int EnrollNo;
+            public int VMode;
+            public DateTime Time;
         }
 
         private static readonly Dictionary<int, Terminal> connected = new Dictionary<int, Terminal>();
@@ -108,15 +115,14 @@ namespace SBXPCFCCOVDll
             var terminal = Find(machineNo);
             if (terminal == null)
                 return null;
-            terminal.Records = File.ReadLines(terminal.Path + ".txt").Skip(1).Where(line => line.Trim().Length > 0).ToArray();
-            terminal.Next = 0;
-            int seno, vmode;
-            DateTime time;
-            if (terminal.Records.Any(line => !Parse(line, out seno, out vmode, out time)))
+            var records = File.ReadLines(terminal.Path + ".txt").Skip(1).Where(line => line.Trim().Length > 0).Select(Parse).ToArray();
+            if (records.Contains(null))
             {
                 terminal.LastError = ErrorReadData;
                 return null;
             }
+            terminal.Records = records;
+            terminal.Next = 0;
             return terminal;
         }
 
@@ -131,21 +137,25 @@ namespace SBXPCFCCOVDll
                 terminal.LastError = ErrorNoMoreData;
                 return false;
             }
-            DateTime time;
-            Parse(terminal.Records[terminal.Next++], out seno, out vmode, out time);
+            var record = terminal.Records[terminal.Next++];
+            seno = record.EnrollNo;
+            vmode = record.VMode;
             tmno = smno = machineNo;
-            yr = time.Year; mon = time.Month; day = time.Day;
-            hr = time.Hour; min = time.Minute; sec = time.Second;
+            yr = record.Time.Year; mon = record.Time.Month; day = record.Time.Day;
+            hr = record.Time.Hour; min = record.Time.Minute; sec = record.Time.Second;
             return true;
         }
 
-        private static bool Parse(string line, out int seno, out int vmode, out DateTime time)
+        // A record line, or null for a line that is no record.
+        private static Record Parse(string line)
         {
             var parts = line.Split(',');
-            seno = vmode = 0;
-            time = default(DateTime);
-            return parts.Length == 3 && int.TryParse(parts[0].Trim(), out seno) && int.TryParse(parts[2].Trim(), out vmode)
-                && DateTime.TryParseExact(parts[1].Trim(), "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out time);
+            int enrollNo, vmode;
+            DateTime time;
+            if (parts.Length != 3 || !int.TryParse(parts[0].Trim(), out enrollNo) || !int.TryParse(parts[2].Trim(), out vmode)
+                || !DateTime.TryParseExact(parts[1].Trim(), "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out time))
+                return null;
+            return new Record { EnrollNo = enrollNo, VMode = vmode, Time = time };
         }
     }
 }
