@@ -241,24 +241,24 @@ namespace FaceTimeTraceWinService.Business
         /// <summary>
         /// convert information of device to TransPool format
         /// </summary>
-        /// <param name="glogs_"></param>
+        /// <param name="glogs"></param>
         /// <returns></returns>
-        private List<TransPool> GetTranspoolEvents(BindingList<GLogInfo> glogs_, int DeviceId)
+        private List<TransPool> GetTranspoolEvents(BindingList<GLogInfo> glogs, int deviceId)
         {
             try
             {
                 var result = new List<TransPool>();
 
-                foreach (var glogs in glogs_)
+                foreach (var glog in glogs)
                 {
                     TransPool item = new TransPool();
-                    item.SourceID = DeviceId;
-                    item.EmployeeNo = glogs.enroll;
+                    item.SourceID = deviceId;
+                    item.EmployeeNo = glog.enroll;
                     // Seconds are dropped, so events are stored at minute precision. A date the
                     // terminal reports out of range throws, and this device's whole batch is lost.
-                    item.EventDate = new DateTime(glogs.yr, glogs.mon, glogs.day, glogs.hr, glogs.min, 0);
-                    item.EventCode = short.Parse(glogs.event_code.ToString());
-                    item.EventType = short.Parse(glogs.event_type.ToString());
+                    item.EventDate = new DateTime(glog.yr, glog.mon, glog.day, glog.hr, glog.min, 0);
+                    item.EventCode = (short)glog.event_code;
+                    item.EventType = (short)glog.event_type;
                     item.EventSource = 0;
                     item.EventStamp = DateTime.Now;
                     result.Add(item);
@@ -289,12 +289,12 @@ namespace FaceTimeTraceWinService.Business
                         // This truncates to the minute. For example, 08:15:42 gives a range from
                         // 08:15:00 up to but not including 08:16:00. Because EventDate already has
                         // zero seconds, the range starts at EventDate itself.
-                        var startRange = transItem.EventDate.AddSeconds((-1) * transItem.EventDate.Second);
+                        var startRange = transItem.EventDate.AddSeconds(-transItem.EventDate.Second);
                         var endRange = startRange.AddMinutes(1);
                         // The match uses employee number and minute only. Rows from any device in
                         // that minute count as duplicates, and the query runs once per record.
-                        var tmp = db.TransPools.Where(item => item.EmployeeNo == transItem.EmployeeNo && item.EventDate >= startRange && item.EventDate < endRange).ToList();
-                        deleteList.AddRange(tmp);
+                        var duplicates = db.TransPools.Where(item => item.EmployeeNo == transItem.EmployeeNo && item.EventDate >= startRange && item.EventDate < endRange).ToList();
+                        deleteList.AddRange(duplicates);
                     }
                     log.Info("number of duplicate transpool for removing from bank is" + deleteList.Count);
                     // Existing rows in the same minute are removed and the new ones added in one
@@ -416,7 +416,7 @@ namespace FaceTimeTraceWinService.Business
         }
 
 
-        private List<TransPool> GetAllTranspoolEvents(List<GLogInfo> glogs_, int DeviceId)
+        private List<TransPool> GetAllTranspoolEvents(List<GLogInfo> glogs, int deviceId)
         {
             try
             {
@@ -430,16 +430,16 @@ namespace FaceTimeTraceWinService.Business
 
                 // For example, with 48 at 10:00 today, only records after 10:00 two days ago are
                 // kept.
-                DateTime SearchDateTime = DateTime.Now.AddHours((-1) * rangeHourint);
+                DateTime searchDateTime = DateTime.Now.AddHours(-rangeHourint);
 
-                foreach (var glogs in glogs_.Where(g => g.logdatetime > SearchDateTime).ToList())
+                foreach (var glog in glogs.Where(g => g.logdatetime > searchDateTime).ToList())
                 {
                     TransPool item = new TransPool();
-                    item.SourceID = DeviceId;
-                    item.EmployeeNo = glogs.enroll;
-                    item.EventDate = new DateTime(glogs.yr, glogs.mon, glogs.day, glogs.hr, glogs.min, 0);
-                    item.EventCode = short.Parse(glogs.event_code.ToString());
-                    item.EventType = short.Parse(glogs.event_type.ToString());
+                    item.SourceID = deviceId;
+                    item.EmployeeNo = glog.enroll;
+                    item.EventDate = new DateTime(glog.yr, glog.mon, glog.day, glog.hr, glog.min, 0);
+                    item.EventCode = (short)glog.event_code;
+                    item.EventType = (short)glog.event_type;
                     item.EventSource = 0;
                     item.EventStamp = DateTime.Now;
                     result.Add(item);
@@ -463,14 +463,14 @@ namespace FaceTimeTraceWinService.Business
                     List<TransPool> deleteList = new List<TransPool>();
                     foreach (var transItem in transpools)
                     {
-                        var startRange = transItem.EventDate.AddSeconds((-1) * transItem.EventDate.Second);
+                        var startRange = transItem.EventDate.AddSeconds(-transItem.EventDate.Second);
                         var endRange = startRange.AddMinutes(1);
-                        var tmp = db.TransPools.Where(item => item.EmployeeNo == transItem.EmployeeNo && item.EventDate >= startRange && item.EventDate < endRange).ToList();
-                        deleteList.AddRange(tmp);
+                        var duplicates = db.TransPools.Where(item => item.EmployeeNo == transItem.EmployeeNo && item.EventDate >= startRange && item.EventDate < endRange).ToList();
+                        deleteList.AddRange(duplicates);
                         // Existing rows are kept, and a record is added only when its minute has
                         // no row for that employee. deleteList feeds only the logged count, and
                         // nothing is removed here.
-                        if (!tmp.Any())
+                        if (!duplicates.Any())
                         {
                             db.TransPools.Add(transItem);
                         }
