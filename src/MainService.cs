@@ -45,9 +45,8 @@ namespace FaceTimeTraceWinService
                 log.Info("add currentDomain_UnhandledException");
 
                 // start a thread to do the main service work
-                ThreadStart ts = new ThreadStart(ServiceMain);
                 // Job creation runs on its own thread so OnStart returns without waiting for it.
-                m_thread = new Thread(ts);
+                m_thread = new Thread(ServiceMain);
                 m_thread.Start();
                 base.OnStart(args);
             }
