@@ -23,12 +23,12 @@ namespace FaceTimeTraceWinService.Business
 
                 log.Info("start creating Job of Scheduler");
 
-                TimeSpan startTime = TimeSpan.Zero;
+                TimeSpan interval = TimeSpan.Zero;
                 // SchedulerTime is the repeat interval, not a time of day. A missing or unparsable
                 // value gives 2 hours.
-                if (!TimeSpan.TryParse(_time, out startTime))
+                if (!TimeSpan.TryParse(_time, out interval))
                 {
-                    startTime = new TimeSpan(2, 0, 0);// the defult time is 2 hour
+                    interval = new TimeSpan(2, 0, 0);// the default interval is 2 hours
 
                 }
 
@@ -49,7 +49,7 @@ namespace FaceTimeTraceWinService.Business
                 TriggerBuilder.Create()
                     .WithIdentity(attTriggerID + "_Face")
                     .StartAt(sTime)
-                    .WithSimpleSchedule(x => x.WithIntervalInSeconds((int)startTime.TotalSeconds).RepeatForever())
+                    .WithSimpleSchedule(x => x.WithIntervalInSeconds((int)interval.TotalSeconds).RepeatForever())
                         .ForJob(attID + "_Face")
                     .Build();
 
@@ -57,7 +57,7 @@ namespace FaceTimeTraceWinService.Business
 
                 log.Info("New Job is created Successfully");
                 log.Info("First Time of Job Executing =" + DateTime.Now.AddMinutes(1).ToString("s"));
-                log.Info("after first Execution, the job will be execute on every period of time =" + startTime.ToString(@"hh\:mm\:ss"));
+                log.Info("after first Execution, the job will be execute on every period of time =" + interval.ToString(@"hh\:mm\:ss"));
             }
             catch (Exception e)
             {
