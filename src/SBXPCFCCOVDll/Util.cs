@@ -42,6 +42,7 @@ namespace SBXPCFCCOVDll
 
             }
         }
+        #endregion
 
         /// <summary>
         /// Returns yyyy/MM/dd, or dd/MM/yyyy when reverse is set, with month and day padded, e.g.
@@ -101,8 +102,6 @@ namespace SBXPCFCCOVDll
 
         }
     }
-
-    #endregion
 
 
 }
